@@ -73,8 +73,8 @@ namespace ZenteRex{
             {
                 try
                 {
-                    // FullPath is used as a local path; roots such as "C:\" make the paths add up.
-                    DirectoryInfo di = new DirectoryInfo(e.Node.FullPath);
+                    // The node's path as CreateFullPath joins it, for roots such as "C:\" and "/".
+                    DirectoryInfo di = new DirectoryInfo(CreateFullPath(e.Node));
 
                     if (null != di)
                     {
@@ -128,7 +128,7 @@ namespace ZenteRex{
         {
             // get selected pathname and copy it into the path string
             this.localPath.DriveDir = CreateFullPath(e.Node);
-            if (!localPath.DriveDir.EndsWith("\\"))
+            if (!localPath.DriveDir.EndsWith("\\") && !localPath.DriveDir.EndsWith("/"))
             {
                 // The trailing backslash lets file names be appended directly.
                 localPath.DriveDir = localPath.DriveDir + "\\"; // must end with a "\\", unless a file is given (layout already determined here)
@@ -157,8 +157,8 @@ namespace ZenteRex{
 	        while (tn.Parent != null)
 	        {
 		        tn = tn.Parent;
-		        // Drive roots already end with a backslash, so none is added twice.
-		        if (tn.Text.EndsWith("\\"))
+		        // Drive roots already end with a separator ("C:\", "/"), so none is added twice.
+		        if (tn.Text.EndsWith("\\") || tn.Text.EndsWith("/"))
 		        {
 			        s = tn.Text + s;
 		        }
@@ -198,7 +198,7 @@ namespace ZenteRex{
 
         private string CreateFullName(PathControl p)
         {
-	        if (p.DriveDir.EndsWith("\\"))
+	        if (p.DriveDir.EndsWith("\\") || p.DriveDir.EndsWith("/"))
 	        {
 		        return p.DriveDir + p.FName;
 	        }

@@ -12,41 +12,65 @@ using ZenteRex;
 namespace ZenteRex.Tests
 {
     /// <summary>
-    /// The program's window on a UI thread of its own. Message boxes are answered with their first
-    /// button (OK) and their texts collected; other dialogs are handed to Answer.
+    /// The program's window, shown on the one UI thread that all tests share. Message boxes are
+    /// answered with their first button (OK) and their texts collected; other dialogs are handed
+    /// to Answer.
     /// </summary>
     public sealed class Window : IDisposable
     {
+        private static readonly Form pump = StartUi();
+        private static Window current;
+
         public FtpControl Ftp;
         public Form Form;
         public readonly List<string> Messages = new List<string>();
         public Action<Form> Answer;
-        private readonly Thread ui;
+
+        private static Form StartUi()
+        {
+            Form form = null;
+            ManualResetEvent ready = new ManualResetEvent(false);
+            Thread ui = new Thread(() =>
+            {
+                form = new Form();
+                IntPtr handle = form.Handle;
+                System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer();
+                dialogs.Interval = 50;
+                dialogs.Tick += delegate
+                {
+                    if (current != null)
+                    {
+                        current.AnswerDialogs();
+                    }
+                };
+                dialogs.Start();
+                ready.Set();
+                Application.Run(new ApplicationContext());
+            });
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            ready.WaitOne();
+            return form;
+        }
 
         public Window()
         {
-            ManualResetEvent shown = new ManualResetEvent(false);
-            ui = new Thread(() =>
+            current = this;
+            Do(() =>
             {
                 Ftp = new FtpControl();
                 Form = Program.CreateWindow(Ftp);
-                Form.Shown += delegate { shown.Set(); };
-                System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer();
-                dialogs.Interval = 50;
-                dialogs.Tick += delegate { AnswerDialogs(); };
-                dialogs.Start();
-                Application.Run(Form);
+                Form.Show();
             });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            Assert.True(shown.WaitOne(20000), "window not shown");
+            Assert.True(WaitFor(() => Do(() => Form.Visible)), "window not shown");
         }
 
         private void AnswerDialogs()
         {
             foreach (Form f in Application.OpenForms.OfType<Form>().ToList())
             {
-                if (f == Form || !f.Modal || !f.Visible)
+                if (f == Form || f == pump || !f.Modal || !f.Visible)
                 {
                     continue;
                 }
@@ -54,7 +78,7 @@ namespace ZenteRex.Tests
                 if (text != null)
                 {
                     Messages.Add(f.Text + ": " + text.GetValue(f));
-                    ((Button[])f.GetType().GetField("buttons", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f))[0].PerformClick();
+                    f.DialogResult = DialogResult.OK;
                 }
                 else if (Answer != null)
                 {
@@ -65,12 +89,12 @@ namespace ZenteRex.Tests
 
         public T Do<T>(Func<T> f)
         {
-            return (T)Form.Invoke(f);
+            return (T)pump.Invoke(f);
         }
 
         public void Do(Action a)
         {
-            Form.Invoke(a);
+            pump.Invoke(a);
         }
 
         /// <summary>
@@ -79,6 +103,14 @@ namespace ZenteRex.Tests
         public T Get<T>(string name)
         {
             return Do(() => (T)typeof(FtpControl).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(Ftp));
+        }
+
+        /// <summary>
+        /// Calls a handler of the control, as the event it is wired to does.
+        /// </summary>
+        public void Call(string handler, params object[] args)
+        {
+            Do(() => typeof(FtpControl).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Ftp, args));
         }
 
         public int State
@@ -118,8 +150,14 @@ namespace ZenteRex.Tests
 
         public void Dispose()
         {
-            Do(() => Form.Close());
-            ui.Join(20000);
+            // The control's timer outlives it until the finalizer runs; its guard stops the ticks
+            // now, as the finalizer does, so that no later test meets them.
+            Do(() =>
+            {
+                typeof(FtpControl).GetField("Timer_Active", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ftp, true);
+                Form.Close();
+            });
+            current = null;
         }
     }
 }
