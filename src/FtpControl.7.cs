@@ -19,7 +19,14 @@ namespace ZenteRex{
             // this call returns.
             if (this.InvokeRequired)
             {
-                this.BeginInvoke(new System.Threading.ParameterizedThreadStart(timer2_Tick), state);
+                try
+                {
+                    this.BeginInvoke(new System.Threading.ParameterizedThreadStart(timer2_Tick), state);
+                }
+                catch (InvalidOperationException)
+                {
+                    // The window handle is gone (the control is closing): there is nothing to step.
+                }
                 return;
             }
 

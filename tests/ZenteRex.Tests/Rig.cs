@@ -18,15 +18,15 @@ namespace ZenteRex.Tests
         public readonly string DeviceDir;
         public readonly string LocalDir;
         public readonly Device Device;
-        public readonly Window W;
+        public Window W;
 
-        public Rig(Func<string, Device> device = null)
+        public Rig(Func<string, Device> device = null, bool window = true)
         {
             DeviceDir = Directory.CreateDirectory(Path.Combine(Root, "device")).FullName;
             LocalDir = Directory.CreateDirectory(Path.Combine(Root, "local")).FullName;
             Device = device != null ? device(DeviceDir) : new Device(0, DeviceDir, "");
             Device.Start();
-            W = new Window();
+            W = window ? new Window() : null;
         }
 
         public string Host
@@ -117,7 +117,10 @@ namespace ZenteRex.Tests
 
         public void Dispose()
         {
-            W.Dispose();
+            if (W != null)
+            {
+                W.Dispose();
+            }
             Device.Stop();
             Directory.Delete(Root, true);
             Registry.CurrentUser.DeleteSubKeyTree("Software\\Aldario\\ZenteRex", false);
