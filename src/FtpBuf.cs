@@ -128,7 +128,10 @@ namespace ZenteRex{
             buf[at + 3] = (byte)value;
         }
 
-        private static uint GetUInt(byte[] src, int at) {
+        /// <summary>
+        /// Reads a big-endian 32-bit value, as the header and handles carry it.
+        /// </summary>
+        public static uint GetUInt(byte[] src, int at) {
             return ((uint)src[at] << 24) + ((uint)src[at + 1] << 16) + ((uint)src[at + 2] << 8) + src[at + 3];
         }
     }

@@ -162,11 +162,11 @@ namespace ZenteRexDevice
                     answer.ToBuf(NewHandle(listing), 4);
                     return;
                 case 3: // read directory
-                    ReadDirectory((Listing)handles[GetHandle(data, FtpBuf.HEADER_LEN)], answer);
+                    ReadDirectory((Listing)handles[FtpBuf.GetUInt(data, FtpBuf.HEADER_LEN)], answer);
                     return;
                 case 4: // close directory
                 case 6: // close file
-                    uint handle = GetHandle(data, FtpBuf.HEADER_LEN);
+                    uint handle = FtpBuf.GetUInt(data, FtpBuf.HEADER_LEN);
                     OpenFile open = handles[handle] as OpenFile;
                     handles.Remove(handle);
                     if (open != null)
@@ -191,14 +191,14 @@ namespace ZenteRexDevice
                     answer.ToBuf(NewHandle(file), 4);
                     return;
                 case 7: // read at Pos
-                    FileStream src = ((OpenFile)handles[GetHandle(data, FtpBuf.HEADER_LEN)]).Stream;
+                    FileStream src = ((OpenFile)handles[FtpBuf.GetUInt(data, FtpBuf.HEADER_LEN)]).Stream;
                     src.Position = request.Pos;
                     answer.Size = (uint)src.Read(answer.buf, FtpBuf.HEADER_LEN, (int)Math.Min(request.Size, FtpBuf.MAX_FRAME_LEN - FtpBuf.HEADER_LEN));
                     answer.Pos = request.Pos + answer.Size;
                     answer.ToBuf((UInt16)(FtpBuf.HEADER_LEN + answer.Size));
                     return;
                 case 8: // write: handle at byte 8, offset in Date and Time
-                    FileStream dst = ((OpenFile)handles[GetHandle(data, 8)]).Stream;
+                    FileStream dst = ((OpenFile)handles[FtpBuf.GetUInt(data, 8)]).Stream;
                     dst.Position = ((uint)request.Date << 16) + request.Time;
                     dst.Write(data, FtpBuf.HEADER_LEN, (int)request.Size);
                     answer.Size = request.Size;
@@ -285,11 +285,6 @@ namespace ZenteRexDevice
             uint handle = nextHandle++;
             handles[handle] = open;
             return new byte[] { (byte)(handle >> 24), (byte)(handle >> 16), (byte)(handle >> 8), (byte)handle };
-        }
-
-        private static uint GetHandle(byte[] data, int at)
-        {
-            return ((uint)data[at] << 24) + ((uint)data[at + 1] << 16) + ((uint)data[at + 2] << 8) + data[at + 3];
         }
 
         // "C:\dir\name" to a path in the folder; other drives are refused.
