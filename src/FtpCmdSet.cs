@@ -1000,6 +1000,7 @@ namespace ZenteRex{
                     // 0.
                     combobox_connection.Text = this.combobox_connection.Items[0].ToString();
                 }
+                rk.Close();
             }
 
         }
@@ -1036,6 +1037,7 @@ namespace ZenteRex{
 		            }
 
 		            rk.SetValue("LocalPath", localPath.DriveDir);
+		            rk.Close();
 	            }
             }
 	        catch (System.Exception)

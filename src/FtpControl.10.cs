@@ -221,7 +221,10 @@ namespace ZenteRex{
 
 	        // The folder cannot change while a request is running.
 	        if (StateMachine != 0)
+	        {
+		        e.Cancel = true;
 		        return;
+	        }
 
             // update current path for the remote file browser
             this.remotePath.DriveDir = CreateFullPath(e.Node);

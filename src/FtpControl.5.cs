@@ -52,10 +52,12 @@ namespace ZenteRex{
 	        r.ShowDialog();
 	        if (r.DialogResult != DialogResult.OK)
 	        {
+		        r.Dispose();
 		        return;
 	        }
 	        if (r.BoxText == this.remotePath.FName)
 	        {
+		        r.Dispose();
 		        return;
 	        }
 
@@ -66,6 +68,7 @@ namespace ZenteRex{
 	        RemoteFilePath += '\0';
 	        RemoteFilePath += this.remotePath.DriveDir;
 	        RemoteFilePath += r.BoxText;
+	        r.Dispose();
 
 
 
@@ -98,7 +101,7 @@ namespace ZenteRex{
             }
         }
 
-        private string GetScaledSize(UInt32 Size)
+        private string GetScaledSize(UInt64 Size)
         {
 	        string s;
 	        string unit;

@@ -34,8 +34,7 @@ namespace ZenteRex{
 				        FileName = FileName.Substring(cut + 1);
                     }
 			        this.listView_local.Items.Add(FileName);
-                    // The cast wraps lengths above 4 GiB.
-                    this.listView_local.Items[listView_local.Items.Count - 1].SubItems.Add(this.GetScaledSize((UInt32)f.Length));
+                    this.listView_local.Items[listView_local.Items.Count - 1].SubItems.Add(this.GetScaledSize((UInt64)f.Length));
 			        this.listView_local.Items[listView_local.Items.Count - 1].SubItems.Add(f.LastWriteTime.ToString());
 		        }
 	        }
@@ -167,9 +166,9 @@ namespace ZenteRex{
 		        }
 
 		        string t = combobox_connection.Text.ToUpper();
-		        // Any text containing "COM" selects the serial channel; everything else is treated
+		        // A text starting with "COM" selects the serial channel; everything else is treated
 		        // as a UDP address.
-		        if (t.IndexOf("COM") > -1)
+		        if (t.StartsWith("COM"))
 		        {
 			        ComChannel = new Aldario.Com.ComSerial(100, 2048, 8);
 			        ComChannel.callbackFunction = OnResponseReceived;
@@ -177,15 +176,15 @@ namespace ZenteRex{
 			        int idx = t.IndexOf(":");
 			        if (idx > -1)
 			        {
-				        // A non-numeric port or baud throws here; no catch is around this call.
-				        i2 = int.Parse(t.Substring(idx + 1).Trim());
+				        // A baud that is no number opens no channel.
+				        i2 = int.TryParse(t.Substring(idx + 1).Trim(), out i2) ? i2 : -1;
 				        t = t.Remove(idx);
 			        }
 			        else
 			        {
 				        i2 = 38400;
 			        }
-			        if (!(ComChannel.Open(t, i2)))
+			        if (i2 < 0 || !(ComChannel.Open(t, i2)))
 			        {
                         ComChannel = null;
 			        }
@@ -198,7 +197,7 @@ namespace ZenteRex{
 			        int idx = t.IndexOf(":");
 			        if (idx > -1)
 			        {
-				        i2 = int.Parse(t.Substring(idx + 1).Trim());
+				        i2 = int.TryParse(t.Substring(idx + 1).Trim(), out i2) ? i2 : -1;
 				        t = t.Remove(idx);
 			        }
 			        else
@@ -206,7 +205,7 @@ namespace ZenteRex{
 				        i2 = 8002;
 			        }
 
-					if (!(ComChannel.Open(t, i2)))
+					if (i2 < 0 || !(ComChannel.Open(t, i2)))
 			        {
                         ComChannel = null;
 			        }

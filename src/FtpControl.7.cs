@@ -867,9 +867,8 @@ namespace ZenteRex{
                         }
 
                         // Download lines list the remote file first and then the local one;
-                        // StartDownload takes local then remote, so the data goes from the first
-                        // path to the second.
-                        StartDownload(s.Trim(), cmdline.Trim()); 
+                        // StartDownload takes local then remote.
+                        StartDownload(cmdline.Trim(), s.Trim()); 
                         break;
                     }
 

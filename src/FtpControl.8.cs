@@ -89,7 +89,7 @@ namespace ZenteRex{
                 {
                     if (aldarioHexString.Length >= 10 && aldarioHexString[0] != '-')
                     {
-                        return int.Parse(aldarioHexString);
+                        return (int)uint.Parse(aldarioHexString);
                     }
                     else
                     {

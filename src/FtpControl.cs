@@ -56,6 +56,9 @@ namespace ZenteRex{
 
         private void FtpControl_Disposed(object sender, EventArgs e)
         {
+            Timer_Active = true; // no tick steps a disposed control
+            timer2.Dispose();
+
             if (null != ComChannel)  // have a connection
             {
                 // A disconnect frame is only sent when no request is pending, so it cannot be

@@ -45,7 +45,7 @@ namespace ZenteRex.Tests
                     "timeout,300\n" +
                     "ignoreerror,0\n" +
                     "\n" +
-                    "download," + local + ",C:\\a.bin\n" +
+                    "download,C:\\a.bin," + local + "\n" +
                     "upload,C:\\b.bin," + Path.Combine(r.LocalDir, "b.bin") + "\n" +
                     "delay,50\n" +
                     "delete,x,C:\\old.txt ; the first field is not read\n" +

@@ -73,6 +73,7 @@ namespace ZenteRex.Tests
                 r.SelectLocal(r.LocalDir);
                 r.Connect();
                 Assert.True(r.Connected());
+                key = Registry.CurrentUser.OpenSubKey("Software\\Aldario\\ZenteRex");
                 Assert.Equal(r.Host, key.GetValue("Host0"));
                 Assert.Equal("first:1", key.GetValue("Host1"));
 
@@ -115,6 +116,12 @@ namespace ZenteRex.Tests
                 w.Click("button_connection");
                 Assert.True(w.WaitFor(() => w.Messages.Count > 0));
                 Assert.Equal("FATAL ERROR: Communication channel not available", w.Messages[0]);
+
+                // A port that is no number opens no channel either.
+                w.Do(() => connection.Text = "127.0.0.1:abc");
+                w.Click("button_connection");
+                Assert.True(w.WaitFor(() => w.Messages.Count > 1));
+                Assert.Equal("FATAL ERROR: Communication channel not available", w.Messages[1]);
             }
         }
 

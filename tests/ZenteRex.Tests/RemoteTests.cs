@@ -197,6 +197,12 @@ namespace ZenteRex.Tests
                 r.W.Click("ButtonRemoteCommand");
                 Assert.True(r.W.WaitFor(() => r.W.Messages.Count == 2));
                 Assert.Equal("RESULT: 17", r.W.Messages[1]);
+
+                // Ten digits and more are read unsigned: the device echoes the value it got.
+                r.W.Answer = f => { ((CommandBox)f).textBox1.Text = "4000000000"; f.DialogResult = DialogResult.OK; };
+                r.W.Click("ButtonRemoteCommand");
+                Assert.True(r.W.WaitFor(() => r.W.Messages.Count == 3));
+                Assert.Equal("RESULT: " + unchecked((int)4000000000u), r.W.Messages[2]);
             }
         }
 

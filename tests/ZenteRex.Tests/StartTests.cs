@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using Xunit;
 
@@ -8,7 +9,8 @@ namespace ZenteRex.Tests
         [Fact]
         public void WindowHoldsTheControlWithItsParts()
         {
-            using (Window w = new Window())
+            Window w = new Window();
+            using (w)
             {
                 Assert.Same(w.Ftp, w.Do(() => w.Form.Controls[0]));
                 Assert.Equal("Connect", w.Get<Button>("button_connection").Text);
@@ -16,6 +18,10 @@ namespace ZenteRex.Tests
                 Assert.Equal(3, w.Do(() => w.Get<ImageList>("imageList1").Images.Count));
                 Assert.NotNull(w.Get<Button>("button_remote_transfer").BackgroundImage);
             }
+
+            // Closing the window releases the control's timer.
+            Assert.True(w.WaitFor(() => w.Do(() => w.Ftp.IsDisposed)));
+            Assert.Throws<ObjectDisposedException>(() => w.Get<System.Threading.Timer>("timer2").Change(10, 10));
         }
     }
 }

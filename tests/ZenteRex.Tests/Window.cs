@@ -150,13 +150,7 @@ namespace ZenteRex.Tests
 
         public void Dispose()
         {
-            // The control's timer outlives it until the finalizer runs; its guard stops the ticks
-            // now, as the finalizer does, so that no later test meets them.
-            Do(() =>
-            {
-                typeof(FtpControl).GetField("Timer_Active", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ftp, true);
-                Form.Close();
-            });
+            Do(() => Form.Close());
             current = null;
         }
     }
