@@ -33,7 +33,7 @@ namespace ZenteRex{
         private const int AUTO_RESULT_DONE = 0;      // autrun done
 
    	//controls class variables
-	private int i,i2;
+	private int PortOrBaud;
 
 	private int TimeoutCounter;
 	private int RetryCnt;
@@ -206,10 +206,6 @@ namespace ZenteRex{
     // because slv device is busy!
     //
     private bool RemoteBusyFlag;
-    /// <summary>
-    /// Assigned nowhere in the shown code.
-    /// </summary>
-    private bool RemoteConnectDone;
 
     private CommandBox CmdWin;
 

@@ -177,14 +177,14 @@ namespace ZenteRex{
 			        if (idx > -1)
 			        {
 				        // A baud that is no number opens no channel.
-				        i2 = int.TryParse(t.Substring(idx + 1).Trim(), out i2) ? i2 : -1;
+				        PortOrBaud = int.TryParse(t.Substring(idx + 1).Trim(), out PortOrBaud) ? PortOrBaud : -1;
 				        t = t.Remove(idx);
 			        }
 			        else
 			        {
-				        i2 = 38400;
+				        PortOrBaud = 38400;
 			        }
-			        if (i2 < 0 || !(ComChannel.Open(t, i2)))
+			        if (PortOrBaud < 0 || !(ComChannel.Open(t, PortOrBaud)))
 			        {
                         ComChannel = null;
 			        }
@@ -197,15 +197,15 @@ namespace ZenteRex{
 			        int idx = t.IndexOf(":");
 			        if (idx > -1)
 			        {
-				        i2 = int.TryParse(t.Substring(idx + 1).Trim(), out i2) ? i2 : -1;
+				        PortOrBaud = int.TryParse(t.Substring(idx + 1).Trim(), out PortOrBaud) ? PortOrBaud : -1;
 				        t = t.Remove(idx);
 			        }
 			        else
 			        {
-				        i2 = 8002;
+				        PortOrBaud = 8002;
 			        }
 
-					if (i2 < 0 || !(ComChannel.Open(t, i2)))
+					if (PortOrBaud < 0 || !(ComChannel.Open(t, PortOrBaud)))
 			        {
                         ComChannel = null;
 			        }

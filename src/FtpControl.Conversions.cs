@@ -59,11 +59,11 @@ namespace ZenteRex{
 
         private void buttonInfo_Click(object sender, EventArgs e)
         {
-            object[] ass1 = typeof(FtpControl).Assembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false);
-            object[] ass2 = typeof(FtpControl).Assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
+            object[] titles = typeof(FtpControl).Assembly.GetCustomAttributes(typeof(AssemblyTitleAttribute), false);
+            object[] copyrights = typeof(FtpControl).Assembly.GetCustomAttributes(typeof(AssemblyCopyrightAttribute), false);
             string s;
 
-            s = ((AssemblyTitleAttribute)ass1[0]).Title + "\n" + typeof(FtpControl).Assembly.GetName().Version + "\n"+((AssemblyCopyrightAttribute)ass2[0]).Copyright;
+            s = ((AssemblyTitleAttribute)titles[0]).Title + "\n" + typeof(FtpControl).Assembly.GetName().Version + "\n"+((AssemblyCopyrightAttribute)copyrights[0]).Copyright;
             MessageBox.Show(s, "INFO", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 

@@ -280,14 +280,14 @@ namespace ZenteRex{
                             {
 				                // Multi-dir records have a length-prefixed name, a 4-byte size,
 				                // FAT date and time, and with capability bit 0 one access byte.
-				                int ii = this.DataBuf.buf[Cnt++];  // item.length
+				                int NameLen = this.DataBuf.buf[Cnt++];  // item.length
                                 FrameLen--;
-                                while (ii > 0)
+                                while (NameLen > 0)
 			                    {
                                     s = s + (char)this.DataBuf.buf[Cnt];
                                     Cnt++;
                                     FrameLen--;
-				                    ii--;
+				                    NameLen--;
                                 }
 
                                 this.DataBuf.Size = (uint)(this.DataBuf.buf[Cnt++] << 24);
