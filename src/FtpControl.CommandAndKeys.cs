@@ -20,7 +20,7 @@ namespace ZenteRex{
 	        CommandKey = (uint)CmdWin.comboBoxCommands.SelectedIndex;
             CommandValue = (uint)AldarioHexOrIntStringToInt(CmdWin.textBox1.Text);
 	        // The command is sent on the next tick, and only from idle.
-	        StateMachine = 0xc;
+	        StateMachine = 12;
 
         }
 
@@ -29,12 +29,12 @@ namespace ZenteRex{
             if (!this.groupBox_remote.Enabled)
                 return;
 
-	        switch (e.KeyValue) {
+	        switch (e.KeyCode) {
 		        // INS renames and DEL deletes, as the button tooltips promise.
-		        case 45: // INS
+		        case Keys.Insert:
 			        this.button_remote_rename_Click(sender, e);
 			        break;
-		        case 46: // DEL
+		        case Keys.Delete:
 			        this.button_remote_delete_Click(sender, e);
 			        break;
 	        }
@@ -47,7 +47,7 @@ namespace ZenteRex{
         private void textBoxRemoteMask_KeyPress(object sender, KeyPressEventArgs e)
         {
             // Enter refreshes with the new mask; Handled stops the beep.
-            if (e.KeyChar == 13)
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 e.Handled = true;
                 this.button_remote_refresh_Click(sender, e);
@@ -56,7 +56,7 @@ namespace ZenteRex{
 
         private void textBoxLocalMask_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 13)
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 e.Handled = true;
                 this.button_local_refresh_Click(sender, e);

@@ -219,7 +219,7 @@ namespace ZenteRex{
 			        this.button_connection.Text = "DISCONNECT";
                     // State 13 asks for the capabilities next; the reply moves on to the
                     // buffer-size request in state 1.
-                    StateMachine = 0x0D; //set connection from off to connecting mode
+                    StateMachine = 13; //set connection from off to connecting mode
                     this.groupBox_remote.Text = "remote : connecting"; 
 			        this.SwitchControls(true);
 			        this.TxFrameCnt = this.RxFrameCnt = 0;

@@ -52,7 +52,7 @@ namespace ZenteRex{
                     RxDataBuf.ReqRsp = FtpBuf.FtpReqRsp.FILE_TRANS_RESPONSE; // ignore slv error codes
                     // The device's error frame is treated as a bare 16-byte header with no
                     // payload.
-                    RxDataBuf.FrameLen = 16;
+                    RxDataBuf.FrameLen = FtpBuf.HEADER_LEN;
                 }
                 else
                 {
@@ -116,27 +116,27 @@ namespace ZenteRex{
                         StateMachine = 136; // continue with the command file
                     }
 
-				    if (DataBuf.Pos > 2048)
+				    if (DataBuf.Pos > FtpBuf.MAX_FRAME_LEN)
 				    {
                         StateMachine = 128; // Error
 					    DataBuf.ReqRsp = FtpBuf.FtpReqRsp.FILE_TRANS_ERR_PARAMETER;
                     }
 
-				    if (2048 < DataBuf.RemoteLen)
+				    if (FtpBuf.MAX_FRAME_LEN < DataBuf.RemoteLen)
 				    {
 					    // max buffer length set by server
-					    DataBuf.RemoteLen = 2048;  //  filename[] local len
+					    DataBuf.RemoteLen = FtpBuf.MAX_FRAME_LEN;  //  filename[] local len
                     }
 				    break;
 			    case 2:
 				    // directory opened: keep the handle, read the records
-				    Array.Copy(sr.buf, 16, DataBuf.Handle, 0, 4);
+				    Array.Copy(sr.buf, FtpBuf.HEADER_LEN, DataBuf.Handle, 0, 4);
 				    StateMachine = 3;
 				    break;
 			    case 3:
-				    // The payload is copied behind DataBuf's header so that state 0x81 can parse
+				    // The payload is copied behind DataBuf's header so that state 129 can parse
 				    // directory records in place.
-				    Array.Copy(sr.buf, 16, DataBuf.buf, 16, DataBuf.FrameLen - 16);
+				    Array.Copy(sr.buf, FtpBuf.HEADER_LEN, DataBuf.buf, FtpBuf.HEADER_LEN, DataBuf.FrameLen - FtpBuf.HEADER_LEN);
 				    StateMachine = 129;
 				    break;
 			    case 4:
@@ -145,12 +145,12 @@ namespace ZenteRex{
 				    break;
 			    case 5:	
 				    // transfer file, step by step, no pipelining...
-				    Array.Copy(sr.buf, 16, DataBuf.Handle, 0, 4);
+				    Array.Copy(sr.buf, FtpBuf.HEADER_LEN, DataBuf.Handle, 0, 4);
                     StateMachine = 131; // end transaction read dir/open file
 				    break;
 
 			    case 7:
-				    Array.Copy(sr.buf, 16, DataBuf.buf, 16, DataBuf.FrameLen - 16);
+				    Array.Copy(sr.buf, FtpBuf.HEADER_LEN, DataBuf.buf, FtpBuf.HEADER_LEN, DataBuf.FrameLen - FtpBuf.HEADER_LEN);
                     StateMachine = 130;   // save it at host
 				    break;
 

@@ -59,7 +59,7 @@ namespace ZenteRex{
      		        {
                         // keepalive not answered: no message required
                         //
-    			        if ((StateMachine & 0xff) == 0x0f)
+    			        if ((StateMachine & 0xff) == 15)
     			        {
     				        this.StateMachine = 0;
     			        }
@@ -68,7 +68,7 @@ namespace ZenteRex{
                         {
                             // After a disconnect the channel is closed only once the wait runs
                             // out, which flushes late frames.
-                            if ((StateMachine & 0xff) == 0x10)
+                            if ((StateMachine & 0xff) == 16)
                             {
                                 ComChannel.Close();
                                 ComChannel = null;
@@ -89,11 +89,11 @@ namespace ZenteRex{
                                 {
                                     // With ignoreerror set, a timed-out request in a script skips
                                     // to the next line.
-                                    StateMachine = 0x88; // mark unknown, parse next line command
+                                    StateMachine = 136; // mark unknown, parse next line command
                                 }
                                 else
                                 {
-		                           StateMachine = 0x80;
+		                           StateMachine = 128;
 		                           DataBuf.ReqRsp = FtpBuf.FtpReqRsp.FILE_TRANS_TIMEOUT;
                                 }
                             }
@@ -101,15 +101,15 @@ namespace ZenteRex{
     		        }
     		        else
     		        {
-                        // State 0x89 reuses the timeout count as a delay; it must not resend any
+                        // State 137 reuses the timeout count as a delay; it must not resend any
                         // frame.
-                        if ((this.StateMachine & 0xff) == 0x89)  // wait timer exhausted
+                        if ((this.StateMachine & 0xff) == 137)  // wait timer exhausted
     			        {
                             if (AutoState == AUTO_RESULT_BUSY)
                             {
     				            // The delay ends after the first timeout interval; it does not
     				            // wait for retries to run out.
-    				            StateMachine = 0x88;  // continue reading
+    				            StateMachine = 136;  // continue reading
                             }
     			        }
                         else  // actual retry send
@@ -167,9 +167,9 @@ namespace ZenteRex{
 
                 case 1:
                     DataBuf.Command = (FtpBuf.FtpCmd)(StateMachine);
-                    DataBuf.Size = 2048;
+                    DataBuf.Size = FtpBuf.MAX_FRAME_LEN;
                     // Offers a 2048-byte local buffer; the device replies with its own frame size.
-                    DataBuf.Pos = 2048;  // local transfer buffer
+                    DataBuf.Pos = FtpBuf.MAX_FRAME_LEN;  // local transfer buffer
                     DataBuf.ToBuf();
 
                     this.label_remote.Text = "";
@@ -247,7 +247,7 @@ namespace ZenteRex{
                 case 3:
                     // getnext dir: read remote records, append them to the list box
                     this.DataBuf.Command = (FtpBuf.FtpCmd)this.StateMachine;
-                    this.DataBuf.Size = 2048;
+                    this.DataBuf.Size = FtpBuf.MAX_FRAME_LEN;
                     // Each request returns the next batch of records for the open directory
                     // handle.
                     this.DataBuf.ToBuf(this.DataBuf.Handle, 4);
@@ -261,12 +261,12 @@ namespace ZenteRex{
                     this.ComChannel.SendBytes(this.DataBuf.buf, this.DataBuf.FrameLen);
                     break;
 
-                case 0x81:
+                case 129:
                     // new remote records pending to be listed here: append to listbox
-	                if (this.DataBuf.FrameLen > 16)
+	                if (this.DataBuf.FrameLen > FtpBuf.HEADER_LEN)
 	                {
-		                int Cnt = 16;
-		                int FrameLen = this.DataBuf.FrameLen - 16  ;
+		                int Cnt = FtpBuf.HEADER_LEN;
+		                int FrameLen = this.DataBuf.FrameLen - FtpBuf.HEADER_LEN;
 		                ListViewItem lvi;
 		                string s, t;
 		                DateTime dt;
@@ -437,7 +437,7 @@ namespace ZenteRex{
                         }
                         else
                         {
-                            this.StateMachine = 0x80;  // error
+                            this.StateMachine = 128;  // error
                             this.DataBuf.ReqRsp = FtpBuf.FtpReqRsp.FILE_TRANS_ERR_FILE_LOCAL;
                         }
 		                this.SwitchControls(true);
@@ -450,7 +450,7 @@ namespace ZenteRex{
 
 		        // create send buffer according to remote frame size
                 this.DataBuf.Command = (FtpBuf.FtpCmd)StateMachine;
-                this.DataBuf.Size = 2048;
+                this.DataBuf.Size = FtpBuf.MAX_FRAME_LEN;
                 // The offset requested must match the one echoed back, which is checked in state
                 // 130.
                 this.DataBuf.Pos = LocalTrans.Offset;
@@ -467,7 +467,7 @@ namespace ZenteRex{
                     // store the received chunk in the local file
                     try
                     {
-	                    if (this.DataBuf.FrameLen > 16)
+	                    if (this.DataBuf.FrameLen > FtpBuf.HEADER_LEN)
 	                    {
 		                    // The device echoes the position after this chunk, for example offset
 		                    // 0 plus 2032 bytes must equal Pos 2032.
@@ -492,7 +492,7 @@ namespace ZenteRex{
 			                    break;
 		                    }
 
-			                LocalTrans.Writer.Write(DataBuf.buf, 16, DataBuf.FrameLen - 16);
+			                LocalTrans.Writer.Write(DataBuf.buf, FtpBuf.HEADER_LEN, DataBuf.FrameLen - FtpBuf.HEADER_LEN);
 
 			                StateMachine = 7; // go and read the next one...
 			                groupBox_remote.Text = "remote : reading file ofs :" + DataBuf.Pos.ToString();
@@ -522,7 +522,7 @@ namespace ZenteRex{
                     }
                     catch
                     {
-                        this.StateMachine = 0x80;  // error
+                        this.StateMachine = 128;  // error
                         this.DataBuf.ReqRsp = FtpBuf.FtpReqRsp.FILE_TRANS_ERR_FILE_LOCAL;
                     }
                     break;
@@ -540,11 +540,11 @@ namespace ZenteRex{
 			        int n = this.DataBuf.RemoteLen;
 			        // A chunk is at most 2048 bytes including the 16-byte header, so at most 2032
 			        // data bytes.
-			        if (n > 2048)
-				        n = 2048;
-			        n -= 16;
+			        if (n > FtpBuf.MAX_FRAME_LEN)
+				        n = FtpBuf.MAX_FRAME_LEN;
+			        n -= FtpBuf.HEADER_LEN;
 
-                    this.DataBuf.Size = (uint)LocalTrans.Reader.Read(this.DataBuf.buf, 16, n);
+                    this.DataBuf.Size = (uint)LocalTrans.Reader.Read(this.DataBuf.buf, FtpBuf.HEADER_LEN, n);
 			
 			        // Zero bytes read means end of file, so the remote file is closed.
 			        if (this.DataBuf.Size == 0)  // nothing  left: EOF : Close, done !
@@ -569,7 +569,7 @@ namespace ZenteRex{
 			        // half in Date.
 			        this.DataBuf.Date = (UInt16)(LocalTrans.Offset >> 16);  // use that one for Transfer direction info !
 			        this.DataBuf.Time = (UInt16)(LocalTrans.Offset & 0xffff);
-			        this.DataBuf.ToBuf((UInt16)(this.DataBuf.Size+16));
+			        this.DataBuf.ToBuf((UInt16)(this.DataBuf.Size + FtpBuf.HEADER_LEN));
 			        // The handle is written at byte 8 of the header, after ToBuf has built it.
 			        Array.Copy(this.DataBuf.Handle, 0, this.DataBuf.buf, 8, 4);
 
@@ -584,7 +584,7 @@ namespace ZenteRex{
 		        }
 		        catch
 		        {
-                    this.StateMachine = 0x80;  // error
+                    this.StateMachine = 128;  // error
                     this.DataBuf.ReqRsp = FtpBuf.FtpReqRsp.FILE_TRANS_ERR_FILE_LOCAL;
                 }
 
@@ -621,7 +621,7 @@ namespace ZenteRex{
                 if (AutoState == AUTO_RESULT_BUSY)
                 {
                     // In a script, the next line is read instead of refreshing the lists.
-                    this.StateMachine = 0x88;
+                    this.StateMachine = 136;
                     break;
                 }
 
@@ -642,7 +642,7 @@ namespace ZenteRex{
 
                 break;
 
-            case 0xc:
+            case 12:
                 // generic command: send key and value
                 //
                 this.DataBuf.Command = (FtpBuf.FtpCmd)StateMachine;
@@ -670,7 +670,7 @@ namespace ZenteRex{
 
                 break;
 
-            case 0x80:
+            case 128:
                 // Error message: show (! autostate inactive!) and say something
                 //
                 string MoreInfo = "";
@@ -695,7 +695,7 @@ namespace ZenteRex{
                 }
                 break;
 
-            case (0x10):
+            case 16:
                 // hangup state: disconnect and fall back into state zero
                 DataBuf.Command = (FtpBuf.FtpCmd)(StateMachine);
                 DataBuf.ToBuf();
@@ -707,7 +707,7 @@ namespace ZenteRex{
                 this.RetryCnt = 1; // we dont care, we wait for one single time in state 0 in order to receive the socket buffers to be flushed...
                 ComChannel.SendBytes(this.DataBuf.buf, this.DataBuf.FrameLen);
                 break;
-            case (0x88):
+            case 136:
                 // Read and Process a command line from the host's command file
                 //
                 string cmdline;
@@ -793,7 +793,7 @@ namespace ZenteRex{
                     if (s == "delay")                       // delay by spec interval of timer ticks
                     {
                         CommandValue = uint.Parse(cmdline);
-                        StateMachine = 0x89;  // wait, decrement from timeout, count up reach
+                        StateMachine = 137;  // wait, decrement from timeout, count up reach
                         StateMachine |= 2048;
                         // Starts the counter so that a timeout occurs after CommandValue ms, for
                         // example 200 ms timeout and delay 100 start at 10 of 20 ticks.
@@ -823,7 +823,7 @@ namespace ZenteRex{
                     // Lines below need a channel; without one the run ends with a host error.
                     if (null == ComChannel)  // all operations below need an open connection...
                     {
-                        StateMachine = 0x80;  // error, no valid host connect etc ...
+                        StateMachine = 128;  // error, no valid host connect etc ...
                         DataBuf.ReqRsp = FtpBuf.FtpReqRsp.FILE_TRANS_HOST;
                         break;  // dont do anything further, next readline...
                     }
@@ -926,7 +926,7 @@ namespace ZenteRex{
                 {
                     // A parse failure, such as a non-numeric delay, ends the run as a script
                     // syntax error.
-                    this.StateMachine = 0x80;
+                    this.StateMachine = 128;
                     this.DataBuf.ReqRsp = FtpBuf.FtpReqRsp.FILE_TRANS_ERR_CMDFILE_SYNTAX;
 		            break;
                 }

@@ -38,7 +38,7 @@ namespace ZenteRex{
             remotePath.FName = "";
 
             // Runs on a thread-pool thread; timer2_Tick marshals itself onto the UI thread.
-            timer2 = new System.Threading.Timer(new System.Threading.TimerCallback(timer2_Tick), null, TimeSpan.FromMilliseconds(10), TimeSpan.FromMilliseconds(10));
+            timer2 = new System.Threading.Timer(new System.Threading.TimerCallback(timer2_Tick), null, TimeSpan.FromMilliseconds(TIMER_INTERVAL), TimeSpan.FromMilliseconds(TIMER_INTERVAL));
 
             // populate local vars
             //
