@@ -91,13 +91,13 @@ namespace ZenteRex{
                 }
                 else
                 {
-                    this.combobox_connection.Text = ((string)this.cb_coms_available.SelectedItem) + ":38400";
+                    this.combobox_connection.Text = this.cb_coms_available.SelectedItem + ":38400";
                 }
             }
             else
             {
                 // A non-COM entry is replaced by the COM port with the default 38400 baud.
-                this.combobox_connection.Text = ((string)this.cb_coms_available.SelectedItem) + ":38400";
+                this.combobox_connection.Text = this.cb_coms_available.SelectedItem + ":38400";
             }
         }
 

@@ -303,7 +303,7 @@ namespace ZenteRex{
                                 if ((this.Capabilities & 0x1) > 0)  // Access info supported
                                 {
 					                // added access info
-					                t = ((int)this.DataBuf.buf[Cnt++]).ToString();
+					                t = this.DataBuf.buf[Cnt++].ToString();
 					                FrameLen--;
                                 }
 
@@ -315,7 +315,7 @@ namespace ZenteRex{
                                 if ((this.Capabilities & 0x1) > 0 && this.DataBuf.buf[Cnt + FrameLen - 2] == 0x1a)  // Access info supported
                                 {
                                     // added access info
-                                    t = ((int)this.DataBuf.buf[Cnt + FrameLen - 1]).ToString();
+                                    t = this.DataBuf.buf[Cnt + FrameLen - 1].ToString();
                                     FrameLen -= 2;
                                 }
 
@@ -371,7 +371,7 @@ namespace ZenteRex{
                                 s = s + this.DataBuf.Pos;
                                 s = s + "\n";
                                 s = s + "Bytes: ";
-                                s = s + GetScaledSize((uint)this.RemoteByteCnt);
+                                s = s + GetScaledSize(this.RemoteByteCnt);
                                 this.label_remote_files.Text = s;
                             }
                         }
